@@ -688,7 +688,9 @@ namespace CaptchaWebControl
 
                 var matrix = new Matrix();
                 // Each corner is moved inward by up to a quarter of the slot's width or height.
-                // This perspective warp skews the glyph within its own slot.
+                // This perspective warp skews the glyph within its own slot. The path is flattened
+                // first, as the warp works on line segments (libgdiplus drops curves from it).
+                path.Flatten();
                 path.Warp(points, rect, matrix, WarpMode.Perspective, 0);
 
                 // draw the text path onto the drawing surface
@@ -716,7 +718,8 @@ namespace CaptchaWebControl
                 graphicObj.RotateTransform(angle, MatrixOrder.Append);
                 graphicObj.TranslateTransform(centerX, centerY, MatrixOrder.Append);
 
-                graphicObj.FillPath(Brushes.Black, path);
+                using (var deformedPath = DeformCaptchaImage(path, captchaWidth, height))
+                    graphicObj.FillPath(Brushes.Black, deformedPath);
 
                 // restore the transformation
                 graphicObj.ResetTransform();
