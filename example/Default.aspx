@@ -3,7 +3,7 @@
 <script runat="server">
 	protected void Submit_Click(object sender, EventArgs e)
 	{
-		Result.Text = Page.IsValid && Captcha.IsCaptchaValidated ? "The captcha passed." : "The captcha failed.";
+		Result.Text = Page.IsValid ? "The captcha passed." : "The captcha failed.";
 	}
 </script>
 <!DOCTYPE html>
