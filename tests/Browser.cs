@@ -8,7 +8,6 @@ using System.Web.Hosting;
 using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using CaptchaWebControl;
 
 namespace CaptchaWebControl.Tests
 {

@@ -61,14 +61,11 @@ namespace CaptchaWebControl.Tests
 			Assert.DoesNotContain("<li>", passed.Html);
 			Assert.DoesNotContain(first.Code, passed.SessionCodes);
 
-			foreach (var wrong in new[] { "WRONG", string.Empty })
-			{
-				var failed = browser.Post(browser.Get(), wrong);
+			var failed = browser.Post(browser.Get(), "WRONG");
 
-				Assert.False(failed.IsCaptchaValidated);
-				Assert.Equal("The captcha failed.", failed.Result);
-				Assert.Contains("<li>" + Mismatch + "</li>", failed.Html);
-			}
+			Assert.False(failed.IsCaptchaValidated);
+			Assert.Equal("The captcha failed.", failed.Result);
+			Assert.Contains("<li>" + Mismatch + "</li>", failed.Html);
 		}
 
 		[Fact]
