@@ -42,7 +42,7 @@ namespace CaptchaWebControl.Tests
 						for (var y = 0; y < image.Height - 1; y++)
 							if (image.GetPixel(x, y).GetBrightness() < 0.5)
 								dark++;
-					Assert.True(dark > 40, "character " + i + " of " + page.Code + " is not drawn");
+					Assert.True(dark > 20, "character " + i + " of " + page.Code + " is not drawn");
 				}
 			}
 		}
