@@ -488,8 +488,8 @@ namespace CaptchaWebControl
             //random start position within the guid string
             var startPosition = randomNumGen.Next(1, 5); 
 
-            //random value between minimum length to maximum length for Captcha string
-            var captchaLength = randomNumGen.Next(_captchaTextMinLength, _captchaTextMaxLength);
+            //random value between minimum length to maximum length for Captcha string, both included
+            var captchaLength = randomNumGen.Next(_captchaTextMinLength, _captchaTextMaxLength + 1);
 
             // extract the string starting at startPos to captchaLength characters
             var captchaString = (Guid.NewGuid())

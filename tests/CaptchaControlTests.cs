@@ -160,16 +160,16 @@ namespace CaptchaWebControl.Tests
 		public void TheCodeLengthStaysWithinTheSetMinimumAndMaximum()
 		{
 			var browser = Browser.Open();
+			var lengths = new HashSet<int>();
 
-			for (var i = 0; i < 20; i++)
-			{
-				var length = browser.Get(captcha =>
+			for (var i = 0; i < 30; i++)
+				lengths.Add(browser.Get(captcha =>
 				{
 					captcha.CaptchaTextMinLength = 8;
-					captcha.CaptchaTextMaxLength = 10;
-				}).Code.Length;
-				Assert.InRange(length, 8, 10);
-			}
+					captcha.CaptchaTextMaxLength = 9;
+				}).Code.Length);
+
+			Assert.Equal(new HashSet<int> { 8, 9 }, lengths);
 		}
 
 		#endregion
