@@ -157,7 +157,7 @@ namespace CaptchaWebControl.Tests
 		}
 
 		[Fact]
-		public void TheCodeLengthStaysWithinTheSetMinimumAndMaximum()
+		public void TheCodeLengthRunsFromTheSetMinimumToTheMaximum()
 		{
 			var browser = Browser.Open();
 			var lengths = new HashSet<int>();
