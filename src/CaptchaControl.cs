@@ -441,6 +441,10 @@ namespace CaptchaWebControl
             // Register the control to receive control state.
             Page.RegisterRequiresControlState(this);
 
+            // Register for post data, so LoadPostData checks the answer even when a postback
+            // leaves the answer field out.
+            Page.RegisterRequiresPostBack(this);
+
             //Register the Control so that framework will call Validate() automatically while performing
             //Validation and it will skip Validation, if it is disabled.
             Page.Validators.Add(this);

@@ -58,11 +58,12 @@ namespace CaptchaWebControl.Tests
 		}
 
 		/// <summary>
-		/// Posts the page <paramref name="from"/> back with the answer typed and the submit button.
+		/// Posts the page <paramref name="from"/> back with the answer typed (a null answer leaves the
+		/// field out) and the submit button.
 		/// </summary>
 		public PageResult Post(PageResult from, string answer, Action<CaptchaControl> setUp = null)
 		{
-			return Request(from.HiddenFields + "&Captcha=" + HttpUtility.UrlEncode(answer) + "&Submit=Submit", setUp);
+			return Request(from.HiddenFields + (answer == null ? "" : "&Captcha=" + HttpUtility.UrlEncode(answer)) + "&Submit=Submit", setUp);
 		}
 
 		PageResult Request(string form, Action<CaptchaControl> setUp)

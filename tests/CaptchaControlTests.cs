@@ -66,6 +66,11 @@ namespace CaptchaWebControl.Tests
 			Assert.False(failed.IsCaptchaValidated);
 			Assert.Equal("The captcha failed.", failed.Result);
 			Assert.Contains("<li>" + Mismatch + "</li>", failed.Html);
+
+			var leftOut = browser.Post(browser.Get(), null);
+
+			Assert.Equal("The captcha failed.", leftOut.Result);
+			Assert.Equal(Mismatch, leftOut.ErrorMessage);
 		}
 
 		[Fact]
