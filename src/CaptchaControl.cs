@@ -489,15 +489,14 @@ namespace CaptchaWebControl
 
             var randomNumGen = new Random();
 
-            //random start position within the guid string
+            //random start position within the string of two guids
             var startPosition = randomNumGen.Next(1, 5); 
 
             //random value between minimum length to maximum length for Captcha string, both included
             var captchaLength = randomNumGen.Next(_captchaTextMinLength, _captchaTextMaxLength + 1);
 
             // extract the string starting at startPos to captchaLength characters
-            var captchaString = (Guid.NewGuid())
-                .ToString("N")
+            var captchaString = (Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N"))
                 .ToUpper()
                 .Substring(startPosition, captchaLength);
 

@@ -175,6 +175,11 @@ namespace CaptchaWebControl.Tests
 				}).Code.Length);
 
 			Assert.Equal(new HashSet<int> { 8, 9 }, lengths);
+			Assert.Matches("^[0-9A-F]{35}$", browser.Get(captcha =>
+			{
+				captcha.CaptchaTextMinLength = 35;
+				captcha.CaptchaTextMaxLength = 35;
+			}).Code);
 		}
 
 		#endregion
