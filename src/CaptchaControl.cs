@@ -350,6 +350,9 @@ namespace CaptchaWebControl
         /// <param name="writer"></param>
         protected override void Render(HtmlTextWriter writer)
         {
+            // A designer has no session to read a code from.
+            if (IsDesignMode) return;
+
             // render the captcha outer div container
             var captchaString = Convert.ToString(HttpContext.Current.Session[_captchaId]);
 
