@@ -663,6 +663,7 @@ namespace CaptchaWebControl
             stringFormat.Alignment = StringAlignment.Center;
             stringFormat.LineAlignment = StringAlignment.Center;
             var rect = new RectangleF(xValue, 0, charWidth, height);
+            using (stringFormat)
             using (var path = new GraphicsPath())
             {
 
@@ -692,12 +693,12 @@ namespace CaptchaWebControl
                                         new PointF(xValue + charWidth - rndNum.Next(charWidth) / 4, height - rndNum.Next(height) / 4)
                                       };
 
-                var matrix = new Matrix();
                 // Each corner is moved inward by up to a quarter of the slot's width or height.
                 // This perspective warp skews the glyph within its own slot. The path is flattened
                 // first, as the warp works on line segments (libgdiplus drops curves from it).
                 path.Flatten();
-                path.Warp(points, rect, matrix, WarpMode.Perspective, 0);
+                using (var matrix = new Matrix())
+                    path.Warp(points, rect, matrix, WarpMode.Perspective, 0);
 
                 // draw the text path onto the drawing surface
                 var centerX = xValue + charWidth / 2;
