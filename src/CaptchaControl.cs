@@ -35,6 +35,9 @@ namespace CaptchaWebControl
         /// </summary>
         private readonly string _captchaId = (Guid.NewGuid()).ToString("N");
         private int angleForPreviousChar = 0;
+        // One generator draws every character's distortion. Generators made within the same clock
+        // tick share a seed, and would give each character the same warp.
+        private readonly Random _distortionRandom = new Random();
         private string _errorMessage= string.Empty;
         private string _prevCaptchaId;
         private List<string> _allowedFontList = new List<string> {   "arial",
@@ -677,7 +680,7 @@ namespace CaptchaWebControl
 
 
                 // define 4 points for distortion
-                var rndNum = new Random();
+                var rndNum = _distortionRandom;
                 float leftTopX = xValue + rndNum.Next(charWidth) / 2;
                 float leftTopY = rndNum.Next(height) / 2;
                 float rightUpY = xValue + charWidth / 2 + rndNum.Next(charWidth) / 2;
@@ -735,7 +738,7 @@ namespace CaptchaWebControl
  
         private GraphicsPath DeformCaptchaImage(GraphicsPath path, int width, int height)
         {
-            var rndNum = new Random();
+            var rndNum = _distortionRandom;
 
             // Distortion value
             const int factor = 3;
