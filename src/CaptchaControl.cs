@@ -816,6 +816,8 @@ namespace CaptchaWebControl
                 style.Append ( "font-style:italic;");
             }
 
+            var decorationStart = style.Length;
+
             if (Font.Underline)
             {
                 style.Append ( "text-decoration:underline;");
@@ -830,6 +832,10 @@ namespace CaptchaWebControl
             {
                 style.Append ( "text-decoration:overline;");
             }
+
+            // Decorations set together go into one declaration, as a later one would replace an
+            // earlier one.
+            style.Replace(";text-decoration:", " ", decorationStart, style.Length - decorationStart);
 
             if (Font.Size.ToString().Length > 0)
             {
