@@ -871,11 +871,12 @@ namespace CaptchaWebControl
         /// <returns></returns>
         static string GetHtmlColorCode(Color inputColor)
         {
-            // Named colours are written by name. Other colours are written as hex with the alpha
-            // byte removed. For example, ARGB FF336699 becomes "ff336699", which is written as
-            // "#336699".
+            // System colours are written as CSS system colour names, for example Control as
+            // "buttonface". Other named colours are written by name. Other colours are written as
+            // hex with the alpha byte removed. For example, ARGB FF336699 becomes "ff336699", which
+            // is written as "#336699".
             return inputColor.IsEmpty ? string.Empty :
-                                        (inputColor.IsNamedColor ? inputColor.ToKnownColor().ToString() : (inputColor.IsSystemColor ? inputColor.ToString() : "#" + inputColor.ToArgb().ToString("x", CultureInfo.CurrentCulture).Substring(2)));
+                                        (inputColor.IsSystemColor ? ColorTranslator.ToHtml(inputColor) : (inputColor.IsNamedColor ? inputColor.ToKnownColor().ToString() : "#" + inputColor.ToArgb().ToString("x", CultureInfo.CurrentCulture).Substring(2)));
         }
 
         private static bool IsDesignMode
