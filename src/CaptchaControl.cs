@@ -679,12 +679,7 @@ namespace CaptchaWebControl
                     stringFormat);
 
 
-                // define 4 points for distortion
                 var rndNum = _distortionRandom;
-                float leftTopX = xValue + rndNum.Next(charWidth) / 2;
-                float leftTopY = rndNum.Next(height) / 2;
-                float rightUpY = xValue + charWidth / 2 + rndNum.Next(charWidth) / 2;
-                float rightUpX = height / 2 + rndNum.Next(height) / 2;
 
                 // create the points for the four corners of the bounding box 
                 // around the character
