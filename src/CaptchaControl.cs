@@ -740,24 +740,24 @@ namespace CaptchaWebControl
             // The distortion strength grows with the image size. For 150 x 40 this gives 3 * 150 /
             // 300 = 1.5 and 3 * 40 / 50 = 2.4. After the cast to int, points shift by at most 1 px
             // in x and 2 px in y.
-            var xDistorationValue = factor * width / 300.0;
-            var yDistorationValue = factor * height / 50.0;
+            var xDistortionValue = factor * width / 300.0;
+            var yDistortionValue = factor * height / 50.0;
 
             // relative offset distances
-            var randomOffsetX = (2 * Math.PI) / width;
-            var randomOffsetY = (2 * Math.PI) / height;
+            var offsetPerPixelX = (2 * Math.PI) / width;
+            var offsetPerPixelY = (2 * Math.PI) / height;
             var distortedPoints = new PointF[path.PathPoints.Length];
             var randomStartAngleFactorX = rndNum.NextDouble() * 2 * Math.PI;
             var randomStartAngleFactorY = rndNum.NextDouble() * 2 * Math.PI;
-            var allowedPointCounter = 0;
+            var pointIndex = 0;
 
             foreach (var pointToDistort in path.PathPoints)
             {
-                var relativeOffset = ((randomOffsetX * pointToDistort.X) + (randomOffsetY * pointToDistort.Y));
-                var xValue = (int)(xDistorationValue * Math.Sin(relativeOffset + randomStartAngleFactorX));
-                var yValue = (int)(yDistorationValue * Math.Sin(relativeOffset + randomStartAngleFactorY));
-                distortedPoints[allowedPointCounter++] = new PointF(pointToDistort.X + xValue,
-                                                                   pointToDistort.Y + yValue);
+                var relativeOffset = ((offsetPerPixelX * pointToDistort.X) + (offsetPerPixelY * pointToDistort.Y));
+                var xValue = (int)(xDistortionValue * Math.Sin(relativeOffset + randomStartAngleFactorX));
+                var yValue = (int)(yDistortionValue * Math.Sin(relativeOffset + randomStartAngleFactorY));
+                distortedPoints[pointIndex++] = new PointF(pointToDistort.X + xValue,
+                                                           pointToDistort.Y + yValue);
             }
             // The original point types are reused, so the new path keeps the same segment
             // structure with shifted positions.
