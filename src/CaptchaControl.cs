@@ -612,14 +612,11 @@ namespace CaptchaWebControl
         /// <returns></returns>
         private string GetImageTagWithBase64Data(Bitmap bitmap, ImageFormat imageFormat)
         {
-            var strImageData = string.Empty;
-            var strBase64StringFromImage = string.Empty;
-
-            strBase64StringFromImage = GetBase64StringFromImage(bitmap, imageFormat);
+            var strBase64StringFromImage = GetBase64StringFromImage(bitmap, imageFormat);
             
             // ImageFormat.ToString gives the format name, for example "Jpeg", which becomes the
             // subtype of the data URI.
-            strImageData = "<img src=\"data:image/" + imageFormat.ToString() + ";base64,";
+            var strImageData = "<img src=\"data:image/" + imageFormat.ToString() + ";base64,";
             strImageData = strImageData + strBase64StringFromImage + "\" ";
             strImageData = strImageData + "width=\"" + bitmap.Width.ToString() + "\" ";
             strImageData = strImageData + "height=\"" + bitmap.Height.ToString() + "\" />";
@@ -635,7 +632,6 @@ namespace CaptchaWebControl
         /// <returns></returns>
         private string GetBase64StringFromImage(Bitmap bitmap, ImageFormat imageFormat)
         {
-            var strImage = string.Empty;
             var ms = new MemoryStream();
             // The full encoded image is in the stream after Save. ToArray copies it whatever the
             // stream position is.
@@ -645,10 +641,7 @@ namespace CaptchaWebControl
 
             ms.Close();
 
-            strImage = Convert.ToBase64String(byteImageData);
-            byteImageData = null;
-
-            return strImage;
+            return Convert.ToBase64String(byteImageData);
         }
           
         string GetFontName()
