@@ -17,7 +17,7 @@ namespace CaptchaWebControl
 {
 	public class CaptchaControl :WebControl, INamingContainer, IPostBackDataHandler, IValidator
    {
-        #region Constants
+        #region Fields
         private bool _captchaValidated= true;
         //Height of Captcha Image
         private int _captchaImageHeight = 40;
