@@ -672,16 +672,14 @@ namespace CaptchaWebControl
                     stringFormat);
 
 
-                var rndNum = _distortionRandom;
-
                 // create the points for the four corners of the bounding box 
                 // around the character
                 var points =
                                 new[] {
-                                        new PointF(xValue + rndNum.Next(charWidth) / 4, rndNum.Next(height) / 4),
-                                        new PointF(xValue + charWidth - rndNum.Next(charWidth) / 4, rndNum.Next(height) / 4),
-                                        new PointF(xValue + rndNum.Next(charWidth) / 4, height - rndNum.Next(height) / 4),
-                                        new PointF(xValue + charWidth - rndNum.Next(charWidth) / 4, height - rndNum.Next(height) / 4)
+                                        new PointF(xValue + _distortionRandom.Next(charWidth) / 4, _distortionRandom.Next(height) / 4),
+                                        new PointF(xValue + charWidth - _distortionRandom.Next(charWidth) / 4, _distortionRandom.Next(height) / 4),
+                                        new PointF(xValue + _distortionRandom.Next(charWidth) / 4, height - _distortionRandom.Next(height) / 4),
+                                        new PointF(xValue + charWidth - _distortionRandom.Next(charWidth) / 4, height - _distortionRandom.Next(height) / 4)
                                       };
 
                 // Each corner is moved inward by up to a quarter of the slot's width or height.
@@ -706,7 +704,7 @@ namespace CaptchaWebControl
                     // Next(-30, 30) gives -30 to 29. The loop retries until the new angle differs
                     // from the previous one by at least 20. For example, after 10 only -30 to -10
                     // can be accepted.
-                    angle = rndNum.Next(-30, 30);
+                    angle = _distortionRandom.Next(-30, 30);
 
                 } while (Math.Abs(angle - angleForPreviousChar) < 20);
 
@@ -726,8 +724,6 @@ namespace CaptchaWebControl
  
         private GraphicsPath DeformCaptchaImage(GraphicsPath path, int width, int height)
         {
-            var rndNum = _distortionRandom;
-
             // Distortion value
             const int factor = 3;
             // The distortion strength grows with the image size. For 150 x 40 this gives 3 * 150 /
@@ -740,8 +736,8 @@ namespace CaptchaWebControl
             var offsetPerPixelX = (2 * Math.PI) / width;
             var offsetPerPixelY = (2 * Math.PI) / height;
             var distortedPoints = new PointF[path.PathPoints.Length];
-            var randomStartAngleFactorX = rndNum.NextDouble() * 2 * Math.PI;
-            var randomStartAngleFactorY = rndNum.NextDouble() * 2 * Math.PI;
+            var randomStartAngleFactorX = _distortionRandom.NextDouble() * 2 * Math.PI;
+            var randomStartAngleFactorY = _distortionRandom.NextDouble() * 2 * Math.PI;
             var pointIndex = 0;
 
             foreach (var pointToDistort in path.PathPoints)
